@@ -6,6 +6,7 @@ using System.Data.SQLite;
 using System.IO;
 using System.Threading;
 using System.Globalization;
+using System.Windows.Forms;
 using Router;
 
 namespace Map
@@ -33,8 +34,26 @@ namespace Map
 
         P2PRouter r;
 
+        /// <summary>
+        /// Asks for the OSM file and the map file to write, imports, and says how it ended.
+        /// </summary>
         public void Import()
         {
+            OpenFileDialog openDialog = new OpenFileDialog();
+            openDialog.Title = "Файл OSM";
+            openDialog.Filter = "Файлы OSM (*.osm)|*.osm|Все файлы (*.*)|*.*";
+            if (openDialog.ShowDialog() != DialogResult.OK) return;
+
+            SaveFileDialog saveDialog = new SaveFileDialog();
+            saveDialog.Title = "Файл карты";
+            saveDialog.Filter = "Карты (*.db)|*.db|Все файлы (*.*)|*.*";
+            saveDialog.FileName = Path.ChangeExtension(Path.GetFileName(openDialog.FileName), ".db");
+            if (saveDialog.ShowDialog() != DialogResult.OK) return;
+
+            if (LoadMap(openDialog.FileName, saveDialog.FileName))
+                MessageBox.Show("Импорт карты завершён", "Импорт карты");
+            else
+                MessageBox.Show("Импорт карты остановлен", "Импорт карты");
         }
 
         void read(String Path)
@@ -482,6 +501,20 @@ namespace Map
             cmd.ExecuteNonQuery();
             cmd.CommandText = "CREATE INDEX NewNodesNew ON TmpNewNodes(NewId)";
             cmd.ExecuteNonQuery();
+            // Columns and the table that P2PRouter reads.
+            foreach (string sql in new string[] {
+                "ALTER TABLE Nodes ADD COLUMN [Class] int",
+                "ALTER TABLE Nodes ADD COLUMN SpeedLimit int",
+                "ALTER TABLE Ways ADD COLUMN OldId bigint",
+                "ALTER TABLE Ways ADD COLUMN Name text",
+                "ALTER TABLE Ways ADD COLUMN IsRoundabout int",
+                "CREATE TABLE Node_Ways(WayId int, NodeId int, [Index] int)",
+                "CREATE INDEX NodeWaysWay ON Node_Ways(WayId)",
+                "CREATE INDEX NodeWaysNode ON Node_Ways(NodeId)" })
+            {
+                cmd.CommandText = sql;
+                cmd.ExecuteNonQuery();
+            }
             cmd.Dispose();
         }
 

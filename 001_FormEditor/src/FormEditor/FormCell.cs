@@ -92,7 +92,8 @@ namespace FormEditor
         }
         public override void InitializeEditingControl(int RowIndex, object InitialFormattedValue, DataGridViewCellStyle DataGridViewCellStyle)
         {
-            base.InitializeEditingControl(RowIndex, InitialFormattedValue, DataGridViewCellStyle);
+            // Mono's DataGridViewTextBoxCell would put its own text box in place of CellControl, so
+            // the base is not called; the grid hands CellControl its DataGridView and text.
 
             CellControl EditingDataGridViewTextBox = (CellControl)DataGridView.EditingControl;
         }

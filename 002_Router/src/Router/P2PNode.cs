@@ -106,6 +106,7 @@ namespace Router
     public P2PNode(int Id, P2PRouter Router)
     {
       _Id = Id;
+      _DelayType = 0;
 
       SQLiteCommand cmdLoadNode = Router.cmdLoadNode;
 

@@ -722,7 +722,7 @@ namespace Router
         foreach (int wayId in endNode.Ways)
         {
           P2PWay way=GetWay(wayId);
-          int index = way.Nodes.IndexOf(endNode);
+          int index = way.Nodes.FindIndex(n => n.Id == endNode.Id);
           // An end node at the last position of a way adds no goal from that way.
           if (index < (way.Nodes.Count-1))
           {
@@ -1047,10 +1047,10 @@ namespace Router
       List<P2PNode> neighbors = new List<P2PNode>();
       try
       {
-        foreach (int wayId in x.Ways)
+        foreach (int wayId in x.Ways ?? new P2PNode(x.Id, this).Ways)
         {
           P2PWay way = GetWay(wayId);
-          int index = way.Nodes.LastIndexOf(x);
+          int index = way.Nodes.FindLastIndex(n => n.Id == x.Id);
           if ((index + 1) < way.Nodes.Count)
           {
             P2PNode next = way.Nodes[index + 1];

@@ -175,6 +175,8 @@ namespace FormEditor
                 Last = Math.Max(Last, Cell.ColumnIndex);
             }
             grid.SpanCells((FormCell)grid.Rows[Row].Cells[First], Last - First + 1);
+            // The other cells of the element are read-only, so typing goes to its first cell.
+            grid.CurrentCell = grid.Rows[Row].Cells[First];
             ChangeDone();
         }
 

@@ -121,6 +121,7 @@ namespace FormEditor.Tests
                 Assert.Equal(DataGridViewAdvancedCellBorderStyle.Single, Cell.Border.Bottom);
                 Assert.Equal(DataGridViewContentAlignment.BottomRight, Cell.Style.Alignment);
                 Assert.Equal(12f, Cell.Style.Font.Size);
+                Assert.NotEqual(DataGridViewContentAlignment.BottomRight, ((FormCell)Grid.Rows[1].Cells[0]).Style.Alignment);
 
                 Ui.Click(Form, "menuBorderNone");
                 Assert.Equal(DataGridViewAdvancedCellBorderStyle.None, Cell.Border.Top);
@@ -141,6 +142,73 @@ namespace FormEditor.Tests
                 Assert.Equal(EditorDataGrid.ControlTypeEnum.Label, ((FormCell)Grid.Rows[0].Cells[1]).ControlType);
                 Assert.Equal(EditorDataGrid.ControlTypeEnum.CheckBox, ((FormCell)Grid.Rows[0].Cells[0]).ControlType);
             }
+        }
+    
+
+        [Fact]
+        public void LayoutSizeOutsideOneTo200KeepsDialogOpenWithErrorMark()
+        {
+            using (MainForm Form = Ui.StartMainForm())
+            {
+                foreach (string Wrong in new string[] { "0", "201", "abc" })
+                {
+                    bool StillOpen = false;
+                    string Error = null;
+                    Ui.WhenShown<MaketParametersForm>(delegate (MaketParametersForm Dialog)
+                    {
+                        TextBox Columns = Ui.Find<TextBox>(Dialog, "textColumnCount");
+                        Columns.Focus();
+                        Columns.Text = Wrong;
+                        Ui.Press(Ui.Find<Button>(Dialog, "buttonOK"));
+                        StillOpen = Dialog.Visible;
+                        ErrorProvider Provider = (ErrorProvider)typeof(MaketParametersForm)
+                            .GetField("errorProvider1", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Dialog);
+                        Error = Provider.GetError(Columns);
+                        Ui.Find<Button>(Dialog, "buttonCancel").PerformClick();
+                    });
+                    Ui.Click(Form, "menuNew");
+                    Assert.True(StillOpen, Wrong);
+                    Assert.NotEqual("", Error);
+                    Assert.Equal(5, Ui.Grid(Form).ColumnCount);
+                }
+            }
+        }
+
+        [Fact]
+        public void SavedLayoutOpensAsTheSameGridWithWarningsForMissingIds()
+        {
+            string FileName = Path.GetTempFileName();
+            string Saved;
+            using (MainForm Form = Ui.StartMainForm())
+            {
+                EditorDataGrid Grid = Ui.Grid(Form);
+                Grid.NewLayout(3, 2);
+                Grid.Rows[0].Cells[0].Value = "Имя:";
+                Ui.Select(Grid, Grid.Rows[0].Cells[1]);
+                Ui.Click(Form, "menuTextBox");
+                Ui.Select(Grid, Grid.Rows[0].Cells[2]);
+                Ui.Click(Form, "menuCheckBox");
+                ((FormCell)Grid.Rows[0].Cells[2]).Id = "Agree";
+                Ui.Select(Grid, Grid.Rows[1].Cells[0], Grid.Rows[1].Cells[1]);
+                Ui.Click(Form, "menuMerge");
+                Ui.Click(Form, "menuBorderBottom");
+                Ui.Click(Form, "menuAlignMiddleRight");
+                Assert.Equal(new string[] { "Не указан вопрос в строке 1 в колонке 2" }, Grid.SaveLayout(FileName).ToArray());
+                Saved = Grid.GetLayoutXml(null);
+            }
+            using (MainForm Form = Ui.StartMainForm())
+            {
+                EditorDataGrid Grid = Ui.Grid(Form);
+                Grid.LoadLayout(FileName);
+                Assert.Equal(Saved, Grid.GetLayoutXml(null));
+                FormCell Merged = (FormCell)Grid.Rows[1].Cells[0];
+                Assert.Equal(2, Merged.ColSpan);
+                Assert.Same(Merged, ((FormCell)Grid.Rows[1].Cells[1]).SpanCell);
+                Assert.Equal(DataGridViewContentAlignment.MiddleRight, Merged.Style.Alignment);
+                Assert.Equal(DataGridViewAdvancedCellBorderStyle.Single, Merged.Border.Bottom);
+                Assert.Equal(EditorDataGrid.ControlTypeEnum.CheckBox, ((FormCell)Grid.Rows[0].Cells[2]).ControlType);
+            }
+            File.Delete(FileName);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -98,6 +99,30 @@ namespace FormEditor.Tests
                 Assert.True(StillOpen);
                 Assert.Equal("Ошибка", Message);
                 Assert.Equal("", Cell.Id);
+            }
+        }
+    
+
+        [Fact]
+        public void VariablesButtonInsertsNamesAtTheCaret()
+        {
+            using (MainForm Form = Ui.StartMainForm())
+            {
+                EditorDataGrid Grid = Ui.Grid(Form);
+                FormCell Cell = (FormCell)Grid.Rows[0].Cells[0];
+                Ui.WhenShown<LabelProperties>(delegate (LabelProperties Dialog)
+                {
+                    TextBox Text = Ui.Find<TextBox>(Dialog, "textValue");
+                    ButtonVariableList Variables = Ui.Find<ButtonVariableList>(Dialog, "buttonVariables");
+                    Text.Text = "Клиент: , цена";
+                    Text.Select(8, 0);
+                    Variables.ContextMenu.MenuItems.Cast<MenuItem>().First(Item => Item.Text == "Наименование клиента").PerformClick();
+                    Text.Select(Text.Text.Length, 0);
+                    Variables.ContextMenu.MenuItems.Cast<MenuItem>().First(Item => Item.Text == "Price").PerformClick();
+                    Ui.Find<Button>(Dialog, "buttonOK").PerformClick();
+                });
+                Ui.DoubleClick(Grid, Cell);
+                Assert.Equal("Клиент: Client.Name, ценаGood.Price", Cell.Value);
             }
         }
     }

@@ -431,12 +431,12 @@ namespace Anketa
 
                         // Sample value is the name after the prefix with underscores as spaces,
                         // e.g. "Client.Credit_Limit" gives "Credit Limit". IndexOf matches
-                        // anywhere in the line, but the cut always starts at position 7 or 6.
+                        // anywhere in the line, but the cut assumes the prefix starts the line.
                         if (v.IndexOf("Client.") != -1)
                             s = v.Substring(7, v.Length - 7);
 
                         if (v.IndexOf("Good.") != -1)
-                            s = v.Substring(6, v.Length - 6);
+                            s = v.Substring(5, v.Length - 5);
 
                         s = s.Replace("_", " ");
 

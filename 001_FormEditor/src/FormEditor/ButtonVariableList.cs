@@ -65,11 +65,10 @@ namespace FormEditor
 
                     if (v.IndexOf("Good.") != -1)
                     {
-                        s = v.Substring(6, v.Length - 6);
+                        s = v.Substring(5, v.Length - 5);
 
-                        // Long Good. names are stored with the "Client." prefix, not "Good.".
                         if (s.Length > 13)
-                            t = "Client." + s.Substring(0, 13);
+                            t = "Good." + s.Substring(0, 13);
                         else
                             t = v;
                     }

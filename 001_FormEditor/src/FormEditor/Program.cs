@@ -11,7 +11,7 @@ namespace FormEditor
         /// text file beside the executable, one variable name per line.
         /// </summary>
         public static readonly string FormVariablesFilePath =
-            Path.Combine(Path.GetDirectoryName(typeof(Program).Assembly.Location), "FormVariables.txt");
+            Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FormVariables.txt");
 
         [STAThread]
         static void Main()

@@ -416,6 +416,7 @@ namespace Router
           prevNode = node.Next;
         }
       }
+      cmd.Dispose();
       return time;
     }
 
@@ -534,6 +535,7 @@ namespace Router
         }
       }
       s.AppendLine((int)time + "с. Расст " + (int)distance2 + "м.");
+      cmd.Dispose();
       return s.ToString();
     }
 

@@ -111,12 +111,12 @@ namespace Map
             // 
             this.AutoScaleDimensions = new SizeF(6F, 13F);
             this.AutoScaleMode = AutoScaleMode.Font;
-            this.ClientSize = new Size(354, 98);
+            this.ClientSize = new Size(354, 108);
             this.ControlBox = false;
             this.Controls.Add(this.buttonStop);
             this.Controls.Add(this.progressBar);
             this.Controls.Add(this.labelStep);
-            this.FormBorderStyle = FormBorderStyle.FixedDialog;
+            this.FormBorderStyle = FormBorderStyle.FixedToolWindow;
             this.Name = "ProgressForm";
             this.ShowInTaskbar = false;
             this.StartPosition = FormStartPosition.CenterScreen;

@@ -146,13 +146,14 @@ namespace Map
         /// </summary>
         public void store(SQLiteConnection conn)
         {
-            SQLiteCommand cmd = Node.Prepare(ref cmdStoreWay, conn, "INSERT INTO Ways(Id,SpeedLimit,Class,RoundAbout,OldId,Name,IsRoundabout) VALUES(@Id,@SpeedLimit,@Class,@RoundAbout,@OldId,'',@RoundAbout)",
-                "@Id", "@SpeedLimit", "@Class", "@RoundAbout", "@OldId");
+            SQLiteCommand cmd = Node.Prepare(ref cmdStoreWay, conn, "INSERT INTO Ways(Id,SpeedLimit,Class,RoundAbout,OldId,Name,IsRoundabout) VALUES(@Id,@SpeedLimit,@Class,@RoundAbout,@OldId,@Name,@RoundAbout)",
+                "@Id", "@SpeedLimit", "@Class", "@RoundAbout", "@OldId", "@Name");
             cmd.Parameters[0].Value = id;
             cmd.Parameters[1].Value = speedLimit;
             cmd.Parameters[2].Value = speedClass;
             cmd.Parameters[3].Value = roundAbout;
             cmd.Parameters[4].Value = oldId;
+            cmd.Parameters[5].Value = "";
             cmd.ExecuteNonQuery();
 
             cmd = Node.Prepare(ref cmdStoreNode, conn, "INSERT INTO Node_Ways(WayId,NodeId,[Index]) VALUES(@WayId,@NodeId,@Index)", "@WayId", "@NodeId", "@Index");

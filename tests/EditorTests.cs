@@ -21,7 +21,7 @@ namespace FormEditor.Tests
         }
 
         [Fact]
-        public void NewLayoutTakesSizeFromDialog()
+        public void NewLayoutAndLayoutParametersTakeSizeFromDialog()
         {
             using (MainForm Form = Ui.StartMainForm())
             {
@@ -34,6 +34,21 @@ namespace FormEditor.Tests
                 Ui.Click(Form, "menuNew");
                 Assert.Equal(3, Ui.Grid(Form).ColumnCount);
                 Assert.Equal(2, Ui.Grid(Form).RowCount);
+
+                Ui.Grid(Form).Rows[1].Cells[2].Value = "Kept";
+                string Shown = null;
+                Ui.WhenShown<MaketParametersForm>(delegate (MaketParametersForm Dialog)
+                {
+                    Shown = Ui.Find<TextBox>(Dialog, "textColumnCount").Text;
+                    Ui.Find<TextBox>(Dialog, "textColumnCount").Text = "4";
+                    Ui.Find<TextBox>(Dialog, "textRowCount").Text = "5";
+                    Ui.Find<Button>(Dialog, "buttonOK").PerformClick();
+                });
+                Ui.Click(Form, "menuParameters");
+                Assert.Equal("3", Shown);
+                Assert.Equal(4, Ui.Grid(Form).ColumnCount);
+                Assert.Equal(5, Ui.Grid(Form).RowCount);
+                Assert.Equal("Kept", Ui.Grid(Form).Rows[1].Cells[2].Value);
             }
         }
     

@@ -225,5 +225,35 @@ namespace FormEditor.Tests
             }
             File.Delete(FileName);
         }
+    
+
+        [Fact]
+        public void SpanIsCutAtTheLastColumnAndReplacesSpansItOverlaps()
+        {
+            using (MainForm Form = Ui.StartMainForm())
+            {
+                EditorDataGrid Grid = Ui.Grid(Form);
+                DataGridViewCellCollection Row = Grid.Rows[0].Cells;
+                Grid.SpanCells((FormCell)Row[0], 3);
+                Grid.SpanCells((FormCell)Row[2], 10);
+                Assert.Equal(1, ((FormCell)Row[0]).ColSpan);
+                Assert.False(((FormCell)Row[0]).FirstSpanCell || ((FormCell)Row[1]).InnerSpanCell);
+                Assert.Equal(Grid.ColumnCount - 2, ((FormCell)Row[2]).ColSpan);
+                Assert.True(((FormCell)Row[Grid.ColumnCount - 1]).LastSpanCell);
+            }
+        }
+
+        [Fact]
+        public void BlankIdFindsNoCell()
+        {
+            using (MainForm Form = Ui.StartMainForm())
+            {
+                EditorDataGrid Grid = Ui.Grid(Form);
+                ((FormCell)Grid.Rows[2].Cells[1]).Id = "Visit";
+                Assert.Null(Grid.FindCellById(""));
+                Assert.Null(Grid.FindCellById("Other"));
+                Assert.Same(Grid.Rows[2].Cells[1], Grid.FindCellById("Visit"));
+            }
+        }
     }
 }

@@ -133,7 +133,10 @@ namespace FormEditor.Tests
         public void StopButtonOfTheProgressWindowEndsTheImport()
         {
             // The import reads the OSM file from a pipe, so it waits at the first step until the
-            // Stop button has been pressed and the file is written.
+            // Stop button has been pressed and the file is written. Another process writes it,
+            // as Mono refuses a second open of the file within one process at random.
+            while (Application.OpenForms.OfType<ProgressForm>().Any())
+                Thread.Sleep(50);
             string Pipe = Path.Combine(Path.GetTempPath(), "FormEditorTests-stop.osm");
             string StopMap = Path.Combine(Path.GetTempPath(), "FormEditorTests-stop.db");
             File.Delete(Pipe);
@@ -148,7 +151,7 @@ namespace FormEditor.Tests
                     catch (InvalidOperationException) { }
                 }
                 Progress.Invoke((MethodInvoker)delegate { Ui.Find<Button>(Progress, "buttonStop").PerformClick(); });
-                File.WriteAllText(Pipe, File.ReadAllText(Map.OsmPath));
+                Process.Start("cp", "\"" + Map.OsmPath + "\" \"" + Pipe + "\"").WaitForExit();
             });
             User.Start();
             Assert.False(new ImportMap().LoadMap(Pipe, StopMap));

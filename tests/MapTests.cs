@@ -129,13 +129,26 @@ namespace FormEditor.Tests
         }
     
 
+        /// <summary>
+        /// The progress window that an import on another thread shows; read again while that
+        /// thread changes the list of open forms.
+        /// </summary>
+        static ProgressForm OpenProgressForm()
+        {
+            while (true)
+            {
+                try { return Application.OpenForms.OfType<ProgressForm>().FirstOrDefault(); }
+                catch (InvalidOperationException) { }
+            }
+        }
+
         [Fact]
         public void StopButtonOfTheProgressWindowEndsTheImport()
         {
             // The import reads the OSM file from a pipe, so it waits at the first step until the
             // Stop button has been pressed and the file is written. Another process writes it,
             // as Mono refuses a second open of the file within one process at random.
-            while (Application.OpenForms.OfType<ProgressForm>().Any())
+            while (OpenProgressForm() != null)
                 Thread.Sleep(50);
             string Pipe = Path.Combine(Path.GetTempPath(), "FormEditorTests-stop.osm");
             string StopMap = Path.Combine(Path.GetTempPath(), "FormEditorTests-stop.db");
@@ -143,13 +156,9 @@ namespace FormEditor.Tests
             Process.Start("mkfifo", Pipe).WaitForExit();
             Thread User = new Thread(delegate ()
             {
-                Form Progress = null;
-                while (Progress == null)
-                {
+                Form Progress;
+                while ((Progress = OpenProgressForm()) == null)
                     Thread.Sleep(50);
-                    try { Progress = Application.OpenForms.OfType<ProgressForm>().FirstOrDefault(); }
-                    catch (InvalidOperationException) { }
-                }
                 Progress.Invoke((MethodInvoker)delegate { Ui.Find<Button>(Progress, "buttonStop").PerformClick(); });
                 Process.Start("cp", "\"" + Map.OsmPath + "\" \"" + Pipe + "\"").WaitForExit();
             });

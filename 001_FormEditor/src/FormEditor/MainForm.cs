@@ -64,6 +64,8 @@ namespace FormEditor
         private ToolStripMenuItem menuImport;
         private ToolStripMenuItem menuRoute;
 
+        private const string LayoutFilter = "Макеты анкет (*.xml)|*.xml|Все файлы (*.*)|*.*";
+
         public MainForm()
         {
             InitializeComponent();
@@ -113,7 +115,7 @@ namespace FormEditor
         private void OnOpen(object sender, EventArgs e)
         {
             OpenFileDialog Dialog = new OpenFileDialog();
-            Dialog.Filter = "Макеты анкет (*.xml)|*.xml|Все файлы (*.*)|*.*";
+            Dialog.Filter = LayoutFilter;
             if (Dialog.ShowDialog(this) != DialogResult.OK)
                 return;
             try
@@ -129,7 +131,7 @@ namespace FormEditor
         private void OnSave(object sender, EventArgs e)
         {
             SaveFileDialog Dialog = new SaveFileDialog();
-            Dialog.Filter = "Макеты анкет (*.xml)|*.xml|Все файлы (*.*)|*.*";
+            Dialog.Filter = LayoutFilter;
             if (Dialog.ShowDialog(this) != DialogResult.OK)
                 return;
             List<string> Warnings = grid.SaveLayout(Dialog.FileName);

@@ -180,6 +180,9 @@ namespace FormEditor.Tests
             int[] Path = Router.FindPath(Start, End, false);
             double Length = Router.GetPathLength(Path);
             double Time = Router.GetPathTime(Path);
+            string Dump = Router.DumpPathTime(Path);
+            Router.TrafficSignalsTime = 0;
+            double TimeWithoutSignals = Router.GetPathTime(Path);
             Router.Close();
 
             List<long> Nodes = new List<long>();
@@ -201,6 +204,9 @@ namespace FormEditor.Tests
             Assert.Equal(new long[] { 8, 4, 3, 2, 11, 1, 5, 6 }, Nodes);
             Assert.InRange(Length, Expected - 5, Expected + 5);
             Assert.True(Time > 0);
+            // The route passes the traffic signals at 3.
+            Assert.Contains(" Узел 3 Задержка 1 ", Dump);
+            Assert.True(Time >= TimeWithoutSignals + 20);
         }
 
         [Fact]

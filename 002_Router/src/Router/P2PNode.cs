@@ -106,7 +106,6 @@ namespace Router
     public P2PNode(int Id, P2PRouter Router)
     {
       _Id = Id;
-      _DelayType = 0;
 
       SQLiteCommand cmdLoadNode = Router.cmdLoadNode;
 
@@ -145,6 +144,11 @@ namespace Router
       reader.Close();
       reader.Dispose();
 
+      SQLiteCommand cmdLoadNodeDelayType = Map.Node.Prepare(ref Router.cmdLoadNodeDelayType, Router.Conn, "SELECT DelayType FROM Nodes WHERE Id=@Id", "@Id");
+      cmdLoadNodeDelayType.Parameters[0].Value = (Int64)Id;
+      object delayType = cmdLoadNodeDelayType.ExecuteScalar();
+      _DelayType = (delayType == null || delayType is DBNull) ? (byte)0 : Convert.ToByte(delayType);
+
       cmdGetNodeWays.Parameters[0].Value = (Int64) Id;
       reader = cmdGetNodeWays.ExecuteReader();
       List<int> ways = new List<int>();
@@ -174,6 +178,7 @@ namespace Router
         Router.cmdGetNodeWays.Dispose();
         Router.cmdGetNodeWays = null;
       }
+      Map.Node.Dispose(ref Router.cmdLoadNodeDelayType);
     }
 
     public bool IsServiceWayNode

@@ -15,6 +15,7 @@ namespace Router
     internal SQLiteConnection Conn;
     internal SQLiteCommand cmdGetNodeWays;
     internal SQLiteCommand cmdLoadNode;
+    internal SQLiteCommand cmdLoadNodeDelayType;
     internal SQLiteCommand cmdNodeClass;
     internal SQLiteCommand cmdLoadWay;
     private static SQLiteCommand cmdLoadPath;

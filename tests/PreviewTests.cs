@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Anketa;
@@ -38,6 +39,10 @@ namespace FormEditor.Tests
                 SetCell(Grid, 2, 0, EditorDataGrid.ControlTypeEnum.Object, "Товар");
                 SetCell(Grid, 2, 1, EditorDataGrid.ControlTypeEnum.PlusMinusBox, "");
                 SetCell(Grid, 2, 2, EditorDataGrid.ControlTypeEnum.Label, "Длинная надпись на две ячейки");
+                // The covered cell has a font of its own; reading it must leave the element's font
+                // usable.
+                Grid.Rows[2].Cells[2].Style.Font = new Font(FontFamily.GenericSerif, 12f);
+                Grid.Rows[2].Cells[3].Style.Font = new Font(FontFamily.GenericMonospace, 10f);
                 Grid.SpanCells((FormCell)Grid.Rows[2].Cells[2], 2);
 
                 List<Control> Controls = new List<Control>();

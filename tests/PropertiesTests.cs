@@ -68,6 +68,37 @@ namespace FormEditor.Tests
         }
 
         [Fact]
+        public void NumberDialogTakesTypedLengthsAndKeepsLengthsOffTheList()
+        {
+            using (MainForm Form = Ui.StartMainForm())
+            {
+                EditorDataGrid Grid = Ui.Grid(Form);
+                FormCell Cell = (FormCell)Grid.Rows[0].Cells[0];
+                Cell.ControlType = EditorDataGrid.ControlTypeEnum.PlusMinusBox;
+                Cell.Length = 9;
+                Cell.Precision = 0;
+                Ui.WhenShown<PlusMinusBoxProperties>(delegate (PlusMinusBoxProperties Dialog)
+                {
+                    Ui.Find<TextBox>(Dialog, "textValue").Text = "5";
+                    Ui.Find<Button>(Dialog, "buttonOK").PerformClick();
+                });
+                Ui.DoubleClick(Grid, Cell);
+                Assert.Equal("5", Cell.Value);
+                Assert.Equal(9, Cell.Length);
+
+                Ui.WhenShown<PlusMinusBoxProperties>(delegate (PlusMinusBoxProperties Dialog)
+                {
+                    Ui.Find<ComboBox>(Dialog, "comboIntegerPartLength").Text = "8";
+                    Ui.Find<ComboBox>(Dialog, "comboFractionalPartLength").Text = "2";
+                    Ui.Find<Button>(Dialog, "buttonOK").PerformClick();
+                });
+                Ui.DoubleClick(Grid, Cell);
+                Assert.Equal(10, Cell.Length);
+                Assert.Equal(2, Cell.Precision);
+            }
+        }
+
+        [Fact]
         public void IdOfAnotherElementIsRefused()
         {
             using (MainForm Form = Ui.StartMainForm())

@@ -268,8 +268,8 @@ namespace Anketa
 
             CellStyle FirstCellStyle = CellStyles[FirstCellRow, FirstCellCol];
             FirstCellStyle.FirstSpanCell = true;
-            // Starts at the first cell so that, when the span is clamped to one cell, the final
-            // flags still land on a real cell.
+            // Stays the first cell when the span is clamped to one cell; that cell keeps its
+            // control and is not flagged as the span's end.
             CellStyle SpannedCell = CellStyles[FirstCellRow, FirstCellCol];
 
             for (int j = FirstCellCol + 1; j < FirstCellCol + ColSpan && j < ColCount; j++)
@@ -282,8 +282,9 @@ namespace Anketa
                 SpannedCell.LabelType = FirstCellStyle.LabelType;
                 SpannedCell.Border = FirstCellStyle.Border;
                 
+                // A copy, since ImportFromXml on the covered cell may dispose the cell's font.
                 if (!FirstCellStyle.Font.Equals(SpannedCell.Font))
-                    SpannedCell.Font = FirstCellStyle.Font;
+                    SpannedCell.Font = (Font)FirstCellStyle.Font.Clone();
 
                 if (FirstCellStyle.ForeColor != SpannedCell.ForeColor)
                     SpannedCell.ForeColor = FirstCellStyle.ForeColor;
@@ -294,8 +295,11 @@ namespace Anketa
 
             // After the loop this is the rightmost covered cell: Inner is cleared so the cell
             // counts as the span's end.
-            SpannedCell.InnerSpanCell = false;
-            SpannedCell.LastSpanCell = true;
+            if (SpannedCell != FirstCellStyle)
+            {
+                SpannedCell.InnerSpanCell = false;
+                SpannedCell.LastSpanCell = true;
+            }
         }                
 
         /// <summary>
@@ -449,6 +453,15 @@ namespace Anketa
                 }
             }
 
+            // Controls.Clear disposes nothing: each old control goes here, with the cell font it
+            // was given.
+            while (this.Controls.Count > 0)
+            {
+                Control OldControl = this.Controls[0];
+                Font OldFont = OldControl.Font;
+                OldControl.Dispose();
+                OldFont.Dispose();
+            }
             this.Controls.Clear();
 
             int CurY = 0;

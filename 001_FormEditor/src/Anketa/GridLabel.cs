@@ -150,6 +150,7 @@ namespace Anketa
             sf.FormatFlags = StringFormatFlags.NoWrap;
             g.DrawString(TextStrs, this.Font, brush, rf, sf);
             brush.Dispose();
+            sf.Dispose();
         }
 
         private System.ComponentModel.Container components = null;

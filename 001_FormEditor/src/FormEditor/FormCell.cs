@@ -151,8 +151,9 @@ namespace FormEditor
                     break;
                 case EditorDataGrid.ControlTypeEnum.Date:
                 case EditorDataGrid.ControlTypeEnum.Object:
-                    // Reserves 20 px on the right for the button that the Date and Object previews
-                    // draw roughly 18 px in from the right edge.
+                case EditorDataGrid.ControlTypeEnum.PlusMinusBox:
+                    // Reserves 20 px on the right for the button that the Date, Object and
+                    // PlusMinusBox previews draw roughly 18 px in from the right edge.
                     rect.Width = rect.Width - 20;
                     break;
                 case EditorDataGrid.ControlTypeEnum.Label:
@@ -255,6 +256,7 @@ namespace FormEditor
                 graphics.DrawLine(BackPen, bounds.Left, bounds.Top, bounds.Right - 2, bounds.Top);
 
             GridPen.Dispose();
+            BackPen.Dispose();
 
             Pen FormBorderPen = new Pen(Color.Black, 1.0f);
             if (Border.Left == DataGridViewAdvancedCellBorderStyle.Single)
@@ -318,6 +320,7 @@ namespace FormEditor
                 graphics.DrawString(Value, ActiveStyle.Font, FormattedValueBrush, TextRect, format);
                 FormattedValueBrush.Dispose();
             }
+            format.Dispose();
         }
         /// <summary>
         /// Maps the cell's 3×3 content alignment to the vertical axis. Checkbox text is always
@@ -1052,6 +1055,7 @@ namespace FormEditor
             }
             PropsForm.Owner = Application.OpenForms[0];
             PropsForm.ShowDialog();
+            PropsForm.Dispose();
             this.DataGridView.InvalidateCell(this);
         }
         /// <summary>
@@ -1253,12 +1257,18 @@ namespace FormEditor
 
             if (XmlCell.Attributes["MultiLine"] != null)
                 this.MultiLine = bool.Parse(XmlCell.Attributes["MultiLine"].Value);
+            else
+                this.MultiLine = false;
 
             if (XmlCell.Attributes["MustBeFilled"] != null)
                 this.MustBeFilled = bool.Parse(XmlCell.Attributes["MustBeFilled"].Value);
+            else
+                this.MustBeFilled = false;
 
             if (XmlCell.Attributes["Numeric"] != null)
                 this.Numeric = bool.Parse(XmlCell.Attributes["Numeric"].Value);
+            else
+                this.Numeric = false;
 
             if (XmlCell.Attributes["QueryText"] != null)
             {
@@ -1268,6 +1278,8 @@ namespace FormEditor
                 QueryText = QueryText.Replace("\r\n", "\n");
                 QueryText = QueryText.Replace("\n", "\r\n"); // Эта фигня нужна (видимо проблемы с фрамворком и/или ос) потому, что без неё, переносы строки воспринимаются как \r\r\n
             }
+            else
+                this.QueryText = "";
 
             if (XmlCell.Attributes["Length"] != null)
             { 
@@ -1275,6 +1287,11 @@ namespace FormEditor
                 // Precision is read whenever Length is present, because export always writes the
                 // two together.
                 this.Precision = Int32.Parse(XmlCell.Attributes["Precision"].Value);
+            }
+            else
+            {
+                this.Length = 6;
+                this.Precision = 2;
             }
 
             // Text is required here; a missing attribute throws. It gets the same line-break

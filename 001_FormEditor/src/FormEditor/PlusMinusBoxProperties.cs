@@ -53,8 +53,12 @@ namespace FormEditor
             Cell.MustBeFilled = checkMustBeFilled.Checked;
             Cell.Value = textValue.Text;
             Cell.Id = textId.Text;
-            int integerPartLength = int.Parse(comboIntegerPartLength.SelectedItem.ToString());
-            int fractionalPartLength = int.Parse(comboFractionalPartLength.SelectedItem.ToString());
+            // The combos can be typed into; a part that is not a number keeps its old length.
+            int integerPartLength, fractionalPartLength;
+            if (!int.TryParse(comboIntegerPartLength.Text, out integerPartLength))
+                integerPartLength = Cell.Length - Cell.Precision;
+            if (!int.TryParse(comboFractionalPartLength.Text, out fractionalPartLength))
+                fractionalPartLength = Cell.Precision;
             // For example, 4 integer and 2 fractional digits store Length 6 and Precision 2.
             Cell.Length = integerPartLength + fractionalPartLength;
             Cell.Precision = fractionalPartLength;

@@ -15,7 +15,8 @@ namespace FormEditor.Tests
     /// <summary>
     /// Imports Data/map.osm once: roads crossing, a one-way road, a oneway=-1 road, a roundabout, a
     /// no_left_turn at node 2 (from way 100 onto 103), an only_straight_on at node 3 (from 104 onto
-    /// 110), tagged and self-closing nodes, and a footway (106) through node 30.
+    /// 110), tagged and self-closing nodes, and a footway (106) through node 30; apart from these,
+    /// road 40-41-42-43 (120), reached from 44 by 40 (121) or by 45 and 43 (122).
     /// </summary>
     public class MapFixture : IDisposable
     {
@@ -97,7 +98,7 @@ namespace FormEditor.Tests
         {
             Assert.True(Map.Imported);
             List<long> Nodes = MapFixture.Query(Map.MapPath, "SELECT DISTINCT OldId FROM Nodes ORDER BY OldId").Select(Row => (long)Row[0]).ToList();
-            Assert.Equal(new long[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 11, 12, 21, 22, 23, 24, 25 }, Nodes);
+            Assert.Equal(new long[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 11, 12, 21, 22, 23, 24, 25, 40, 41, 42, 43, 44, 45 }, Nodes);
             Assert.Empty(Map.Copies(106));
             Assert.Equal(1L, MapFixture.Query(Map.MapPath, "SELECT MIN(DelayType) FROM Nodes WHERE OldId=@p0", 3)[0][0]);
             Assert.Equal(2L, MapFixture.Query(Map.MapPath, "SELECT MIN(DelayType) FROM Nodes WHERE OldId=@p0", 12)[0][0]);
@@ -173,10 +174,12 @@ namespace FormEditor.Tests
         public void RouteFollowsOneWayRoadsAndAvoidsForbiddenTurns()
         {
             P2PRouter Router = new P2PRouter();
+            Assert.False(Router.OpenMap(Map.MapPath + ".missing"));
             Assert.True(Router.OpenMap(Map.MapPath));
             long Start = Router.GetNearestNode(55.7521, 37.6089);
             long End = Router.GetNearestNode(55.7519, 37.6031);
             Assert.Equal(-1, Router.GetNearestNode(56.0, 38.0));
+            Assert.Null(Router.FindPath(-1, End, false));
             int[] Path = Router.FindPath(Start, End, false);
             double Length = Router.GetPathLength(Path);
             double Time = Router.GetPathTime(Path);
@@ -210,6 +213,21 @@ namespace FormEditor.Tests
         }
 
         [Fact]
+        public void RouteIntoARoadComesByItsNearerEndAndCostsTheLastHop()
+        {
+            P2PRouter Router = new P2PRouter();
+            Assert.True(Router.OpenMap(Map.MapPath));
+            // 42 lies next to 43 on road 40-41-42-43: from 44 the way by 45 and 43 is the shorter.
+            int[] Path = Router.FindPath(Router.GetNearestNode(55.7582, 37.6230), Router.GetNearestNode(55.76, 37.6305), false);
+            // 11 lies inside the road from 1 to 2, so the route from 1 is one hop of 94 m.
+            double HopTime = Router.GetPathTime(Router.FindPath(Router.GetNearestNode(55.75, 37.6), Router.GetNearestNode(55.75, 37.6015), false));
+            Router.Close();
+
+            Assert.Equal(new long[] { 44, 45, 43, 42 }, Path.Select(Id => (long)MapFixture.Query(Map.MapPath, "SELECT OldId FROM Nodes WHERE Id=@p0", Id)[0][0]).Distinct());
+            Assert.InRange(HopTime, 94 * 3.6 / Router.NormalSpeed - 0.5, 94 * 3.6 / Router.NormalSpeed + 0.5);
+        }
+
+        [Fact]
         public void RouteWindowFindsCachedRouteUntilTheCacheIsCleared()
         {
             string CacheMap = Path.Combine(Path.GetTempPath(), "FormEditorTests-cache.db");
@@ -239,12 +257,17 @@ namespace FormEditor.Tests
                 Form.Show();
                 TextBox Result = Ui.Find<TextBox>(Form, "textResult");
                 Form.OpenMap(CacheMap);
+                // A router open on another map reads that map's cache, not this one's.
+                P2PRouter Other = new P2PRouter();
+                Assert.True(Other.OpenMap(Map.MapPath));
+                Other.FindPath(1, 4, false);
                 Ui.Find<TextBox>(Form, "textStartLat").Text = "55.75";
                 Ui.Find<TextBox>(Form, "textStartLon").Text = "37.600";
                 Ui.Find<TextBox>(Form, "textEndLat").Text = "55.75";
                 Ui.Find<TextBox>(Form, "textEndLon").Text = "37.614";
                 Ui.Find<Button>(Form, "buttonFind").PerformClick();
                 Assert.Equal(Found.Split('\n')[0], Result.Text.Split('\n')[0]);
+                Other.Close();
                 Ui.Find<Button>(Form, "buttonClearCache").PerformClick();
                 Ui.Find<Button>(Form, "buttonFind").PerformClick();
                 Assert.Equal("Маршрут не найден", Result.Text);

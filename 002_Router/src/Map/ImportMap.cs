@@ -59,35 +59,41 @@ namespace Map
         void read(String Path)
         {
             XmlReader Reader = XmlReader.Create(Path);
-            while (Reader.Read())
+            try
             {
-                if (stopWorking) break;
-                if (!Reader.IsStartElement()) continue;
-
-                switch (Reader.NodeType)
+                while (Reader.Read())
                 {
-                    case XmlNodeType.Element:
-                        if (Reader.Name == "relation")
-                        {
-                            Relation relation = new Relation();
-                            relation.Read(Reader);
-                            relation.GetRestrictions(restrictions, ways);
-                        }
-                        else if (Reader.Name == "node")
-                        {
-                            Node Node = new Node();
-                            Node.Read(Reader);
-                            Node.storeTemp(connOut);
-                        }
-                        else if (Reader.Name == "way")
-                        {
-                            Way way = new Way();
-                            if (way.Read(Reader)) ways[way.id] = way;
-                        }
-                        break;
+                    if (stopWorking) break;
+                    if (!Reader.IsStartElement()) continue;
+
+                    switch (Reader.NodeType)
+                    {
+                        case XmlNodeType.Element:
+                            if (Reader.Name == "relation")
+                            {
+                                Relation relation = new Relation();
+                                relation.Read(Reader);
+                                relation.GetRestrictions(restrictions, ways);
+                            }
+                            else if (Reader.Name == "node")
+                            {
+                                Node Node = new Node();
+                                Node.Read(Reader);
+                                Node.storeTemp(connOut);
+                            }
+                            else if (Reader.Name == "way")
+                            {
+                                Way way = new Way();
+                                if (way.Read(Reader)) ways[way.id] = way;
+                            }
+                            break;
+                    }
                 }
             }
-            Reader.Close();
+            finally
+            {
+                Reader.Close();
+            }
         }
 
         /// <summary>
@@ -541,6 +547,12 @@ namespace Map
         {
             progressShown.Reset();
             stopWorking = false;
+            // An earlier import on this instance emptied or dropped these and moved newId on.
+            ways = new SortedDictionary<long, Way>();
+            restrictions = new List<Restriction>();
+            onenodes = new SortedDictionary<long, Node>();
+            oneways = new List<Way>();
+            newId = 0x3fffffffffffffff;
             Thread t = new Thread(new ThreadStart(progressRunner));
             t.Start();
             progressShown.WaitOne();

@@ -18,7 +18,7 @@ namespace Router
     internal SQLiteCommand cmdLoadNodeDelayType;
     internal SQLiteCommand cmdNodeClass;
     internal SQLiteCommand cmdLoadWay;
-    private static SQLiteCommand cmdLoadPath;
+    private SQLiteCommand cmdLoadPath;
 
     /// <summary>
     /// Speeds are in km/h; time() divides metres times 3.6 by these to get seconds, so 60 km/h over
@@ -79,7 +79,10 @@ namespace Router
       }
       catch (System.Data.SQLite.SQLiteException)
       {
-        // Only SQLite errors are reported as false; other exceptions propagate.
+        // Only SQLite errors are reported as false; other exceptions propagate. The connection
+        // that failed is dropped, so a later call opens the map again.
+        Conn.Dispose();
+        Conn = null;
         return false;
       }
       return true;
@@ -110,9 +113,7 @@ namespace Router
     private int[] loadCachedPath(long StartOldNodeId,long EndOldNodeId)
     {
       List<int> path = new List<int>();
-      // The command is static, so it is shared across router instances though created on this
-      // instance's connection.
-      SQLiteCommand cmdLoadPath = P2PRouter.cmdLoadPath;
+      SQLiteCommand cmdLoadPath = this.cmdLoadPath;
 
       if (cmdLoadPath == null)
       {
@@ -121,7 +122,7 @@ namespace Router
         cmdLoadPath.Parameters.Add("Start", System.Data.DbType.Int64);
         cmdLoadPath.Parameters.Add("End", System.Data.DbType.Int64);
         cmdLoadPath.Prepare();
-        P2PRouter.cmdLoadPath = cmdLoadPath;
+        this.cmdLoadPath = cmdLoadPath;
       }
 
       cmdLoadPath.Parameters[0].Value = StartOldNodeId;
@@ -391,8 +392,8 @@ namespace Router
         reader.Dispose();
 
       }
-      // If the walk stalled before the end, the remaining ids are costed with straight-line
-      // distances, stopping short of the last id.
+      // If the walk stalled before the end, the remaining ids up to the last are costed with
+      // straight-line distances.
       if (prevNode.Id != path[path.Length - 1])
       {
         int startIndex = 0;
@@ -401,7 +402,7 @@ namespace Router
           startIndex++;
         }
         startIndex++;
-        for (int i = startIndex; i < (path.Length - 1); i++)
+        for (int i = startIndex; i < path.Length; i++)
         {
           currentNode = new P2PNode(path[i], this);
 
@@ -519,7 +520,7 @@ namespace Router
           startIndex++;
         }
         startIndex++;
-        for (int i = startIndex; i < (path.Length - 1); i++)
+        for (int i = startIndex; i < path.Length; i++)
         {
           currentNode = new P2PNode(path[i], this);
 
@@ -589,7 +590,7 @@ namespace Router
       else
       if ((Neighbor.DelayType & (byte)DelayTypes.EnterToMainWayPriorityAtRight) > 0)
       {
-        result += this.EnterMainWayTime;
+        result += this.EnterMainWayPriorityAtRightTime;
       }
       else
       if ((Neighbor.DelayType & (byte)DelayTypes.HardTurn) > 0)
@@ -712,9 +713,13 @@ namespace Router
     // алгоритм A*
     private P2PNode[] aStar(long StartOldNodeId, long EndOldNodeId)
     {
-      // Throws IndexOutOfRange below at startNodes[0] or endNodes[0] when an OldId has no nodes.
       P2PNode[] startNodes = getNodesForOldId(StartOldNodeId);
       P2PNode[] endNodes = getNodesForOldId(EndOldNodeId);
+      // An OldId with no nodes, such as the -1 of GetNearestNode, has no path.
+      if (startNodes.Length == 0 || endNodes.Length == 0)
+      {
+        return null;
+      }
       
       SortedDictionary<int, P2PNode> endNodes2 = new SortedDictionary<int, P2PNode>();
 
@@ -730,12 +735,13 @@ namespace Router
           if (index < (way.Nodes.Count-1))
           {
             way.Nodes[0].EScore = 0;
-            for (int i = 1; i < index; i++)
+            for (int i = 1; i <= index; i++)
             {
               NeighborNode neighbor = new NeighborNode();
-              neighbor.Next = way.Nodes[index];
-              neighbor.Distance = this.distance(way.Nodes[index - 1], way.Nodes[index]);
-              way.Nodes[0].EScore += this.time(way.Nodes[index-1],neighbor);
+              neighbor.Next = way.Nodes[i];
+              neighbor.Distance = this.distance(way.Nodes[i - 1], way.Nodes[i]);
+              neighbor.SpeedLimit = way.Nodes[i].SpeedLimit;
+              way.Nodes[0].EScore += this.time(way.Nodes[i-1],neighbor);
             }
             P2PNode tmp=null;
             endNodes2.TryGetValue(way.Nodes[0].Id,out tmp);
@@ -1037,7 +1043,7 @@ namespace Router
       }
       catch (Exception)
       {
-
+        throw;
       }
     }
 
@@ -1064,7 +1070,7 @@ namespace Router
       }
       catch (Exception)
       {
-
+        throw;
       }
       return neighbors.ToArray();
     }
@@ -1339,9 +1345,10 @@ namespace Router
         {
           P2PNode prev = path[i - 1];
           P2PNode node = path[i];
-          // findDirectPath can return null, which makes the foreach throw.
+          // findDirectPath returns null when the chain from prev ends or branches away from node;
+          // nothing is inserted then.
           P2PNode[] items = findDirectPath(prev, node);
-          foreach (P2PNode item in items)
+          foreach (P2PNode item in items ?? new P2PNode[0])
           {
             // Insertion before i and i++ keep the loop pointing at node, so inserted nodes are not
             // expanded again.

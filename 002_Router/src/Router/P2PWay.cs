@@ -72,8 +72,8 @@ namespace Router
     }
 
     /// <summary>
-    /// Left join gives one row per node; a way with no nodes yields a null NodeId, and GetInt32 on
-    /// that throws.
+    /// Left join gives one row per node; a way with no nodes yields one row with a null NodeId,
+    /// which adds no node.
     /// </summary>
     private void load(P2PRouter Router)
     {
@@ -95,29 +95,40 @@ namespace Router
       
       cmdLoadWay.Parameters[0].Value = (long) _Id;
       SQLiteDataReader reader = cmdLoadWay.ExecuteReader();
-      bool first = true;
-      int prevNodeId = -1;
-      while (reader.Read())
+      try
       {
-        if (first)
+        bool first = true;
+        int prevNodeId = -1;
+        while (reader.Read())
         {
-          OldId = reader.GetInt64(0);
-          _Name = reader.GetString(1);
-          _IsRoundabout = reader.GetBoolean(2);
-          first = false;
-        }
-        int id = reader.GetInt32(3);
-        // prevNodeId is never updated, so this only skips id -1; repeated nodes are all added.
-        if (id != prevNodeId)
-        {
-          // Each node is loaded as a new object, so the same node in two ways is two instances
-          // with separate scores.
-          P2PNode node = new P2PNode(reader.GetInt32(3), Router);
-          Nodes.Add(node);
+          if (first)
+          {
+            OldId = reader.GetInt64(0);
+            _Name = reader.GetString(1);
+            _IsRoundabout = reader.GetBoolean(2);
+            first = false;
+          }
+          if (reader.IsDBNull(3))
+          {
+            continue;
+          }
+          int id = reader.GetInt32(3);
+          // A node repeated in consecutive rows is added once.
+          if (id != prevNodeId)
+          {
+            // Each node is loaded as a new object, so the same node in two ways is two instances
+            // with separate scores.
+            P2PNode node = new P2PNode(reader.GetInt32(3), Router);
+            Nodes.Add(node);
+          }
+          prevNodeId = id;
         }
       }
-      reader.Close();
-      reader.Dispose();
+      finally
+      {
+        reader.Close();
+        reader.Dispose();
+      }
 
       isLoaded = true;
     }
